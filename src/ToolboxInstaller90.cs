@@ -1,0 +1,56 @@
+using System.IO;
+using EnvDTE80;
+
+namespace VSToolBox
+{
+	/// <summary>
+	/// Summary description for ToolboxInstaller90.
+	/// </summary>
+	internal class ToolboxInstaller90 : ToolboxInstaller70
+	{
+		public override void Initialize()
+		{
+			Initialize("VisualStudio.DTE.9.0");			
+		}
+
+		public override void InstallControl()
+		{
+			// Only the base name of the created .tmp file is used, as the throwaway project's
+			// folder.
+			string zz = Path.GetFileNameWithoutExtension(Path.GetTempFileName());
+			string dummy1 = $"{Path.GetTempPath()}{zz}";
+			var dte280 = Dte.Solution as Solution2;
+			// A project must be open for the toolbox to be available; C# is tried before Visual
+			// Basic.
+			string path = GetProjectTemplate(dte280, "WindowsApplication.zip");
+			dte280.AddFromTemplate(path, dummy1, "dummyproj", false);
+
+			EnvDTE.ToolBoxTab ctlTab = CreateTab(TabName);
+			ctlTab.Activate();
+			ctlTab.ToolBoxItems.Add(ControlName, ControlPath, EnvDTE.vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
+			// Closes without saving, discarding the throwaway project.
+			Dte.Solution.Close(false);
+		}
+
+		private string GetProjectTemplate(Solution2 solution, string p)
+		{
+			try
+			{
+				return solution.GetProjectTemplate("WindowsApplication.zip", "CSharp");
+			}
+			catch
+			{
+				return solution.GetProjectTemplate("WindowsApplication.zip", "VisualBasic");
+			}			
+		}
+
+		public ToolboxInstaller90(string controlPath, string tabName, string controlName) : base(controlPath, tabName, controlName)
+		{
+		}
+
+		~ToolboxInstaller90()
+		{
+			Dispose(false);
+		}
+	}
+}
