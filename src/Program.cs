@@ -152,7 +152,7 @@ namespace VSToolBox
     {
       if ((_version & VSVersion.VS70) != 0 &&
           Type.GetTypeFromProgID("VisualStudio.DTE.7") != null)
-        using (var t = new ToolboxInstaller_2003(_controlPath, _tabName, _controlName))
+        using (var t = new ToolboxInstaller_2002(_controlPath, _tabName, _controlName))
           DoInstall(t);
       if ((_version & VSVersion.VS71) != 0 &&
           Type.GetTypeFromProgID("VisualStudio.DTE.7.1") != null)
