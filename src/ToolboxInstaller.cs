@@ -152,8 +152,10 @@ namespace VSToolBox
 		{
 			// GetTempFileName creates an empty file and only its name is reused, extension
 			// stripped, as the folder for the throwaway project. For example "tmp1A2B.tmp" becomes
-			// "tmp1A2B", appended to the temp path, which already ends with a separator.
-			string fileName = Path.GetFileNameWithoutExtension(Path.GetTempFileName());
+			// "tmp1A2B", appended to the temp path, which already ends with a separator. Both are
+			// deleted once the solution is closed.
+			string tempFile = Path.GetTempFileName();
+			string fileName = Path.GetFileNameWithoutExtension(tempFile);
 			string fullPath = string.Format("{0}{1}", Path.GetTempPath(), fileName);
 
 			Solution2 solution = Dte.Solution as Solution2;
@@ -167,8 +169,10 @@ namespace VSToolBox
 
 			tab.ToolBoxItems.Add(ControlName, ControlPath, vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
 
-			// Closes without saving the throwaway project.
+			// Closes without saving the throwaway project, then deletes it and the temp file.
 			solution.Close(false);
+			Directory.Delete(fullPath, true);
+			File.Delete(tempFile);
 		}
 
 		private static string GetProjectTemplate(Solution2 solution)
@@ -200,7 +204,8 @@ namespace VSToolBox
 
 		public override void InstallControl()
 		{
-			string fileName = Path.GetFileNameWithoutExtension(Path.GetTempFileName());
+			string tempFile = Path.GetTempFileName();
+			string fileName = Path.GetFileNameWithoutExtension(tempFile);
 			string fullPath = string.Format("{0}{1}", Path.GetTempPath(), fileName);
 
 			Solution2 solution = Dte.Solution as Solution2;
@@ -213,6 +218,8 @@ namespace VSToolBox
 			tab.ToolBoxItems.Add(ControlName, ControlPath, vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
 
 			solution.Close(false);
+			Directory.Delete(fullPath, true);
+			File.Delete(tempFile);
 		}
 		
 		private static string GetProjectTemplate(Solution2 solution)

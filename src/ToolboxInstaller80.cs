@@ -16,8 +16,9 @@ namespace VSToolBox
 		public override void InstallControl()
 		{
 			// Only the base name of the created .tmp file is used, as the throwaway project's
-			// folder.
-			string zz = Path.GetFileNameWithoutExtension(Path.GetTempFileName());			
+			// folder. Both are deleted once the solution is closed.
+			string tmp = Path.GetTempFileName();
+			string zz = Path.GetFileNameWithoutExtension(tmp);			
 			string dummy1 = $"{Path.GetTempPath()}{zz}";
 			var dte280 = Dte.Solution as Solution2;
 			// A project must be open for the toolbox to be available; C# is tried before Visual
@@ -28,8 +29,10 @@ namespace VSToolBox
 			EnvDTE.ToolBoxTab ctlTab = CreateTab(TabName);
 			ctlTab.Activate();			
 			ctlTab.ToolBoxItems.Add(ControlName, ControlPath, EnvDTE.vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
-			// Closes without saving, discarding the throwaway project.
+			// Closes without saving, then deletes the throwaway project and the temp file.
 			Dte.Solution.Close(false);
+			Directory.Delete(dummy1, true);
+			File.Delete(tmp);
 		}
 
 		private string GetProjectTemplate(Solution2 solution, string p)

@@ -235,8 +235,10 @@ namespace VisualStudio
 			return path;
 		}
 
+		/// <summary>As in Visual Studio, the project's folder is created on disk.</summary>
 		public void AddFromTemplate(string fileName, string destination, string projectName, bool exclusive)
 		{
+			Directory.CreateDirectory(destination);
 			OpenedTemplate = fileName;
 			ProjectFolder = destination;
 			ProjectName = projectName;
