@@ -46,7 +46,7 @@ namespace VSToolBox
 			tab.Activate();
 			tab.ToolBoxItems.Item(1).Select();
 			
-			Dte.Windows.Item("{EEFA5220-E298-11D0-8F78-00A0C9110057}").Visible = true;
+			Dte.Windows.Item(Constants.vsWindowKindProperties).Visible = true;
 			
 
 			//At this point, if the Windows Form designer is not open,

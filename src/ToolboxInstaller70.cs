@@ -43,8 +43,8 @@ namespace VSToolBox
 			ctlTab.Activate();
 			// EnvDTE collections are 1-based, so this selects the tab's first item.
 			ctlTab.ToolBoxItems.Item(1).Select();
-			EnvDTE.Window wndClass = Dte.Windows.Item("{EEFA5220-E298-11D0-8F78-00A0C9110057}");
-			wndClass.Visible = true;
+			EnvDTE.Window wndProperties = Dte.Windows.Item(EnvDTE.Constants.vsWindowKindProperties);
+			wndProperties.Visible = true;
 			ctlTab.ToolBoxItems.Add(ControlName, ControlPath, vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);						
 		}
 
