@@ -17,25 +17,25 @@ namespace VSToolBox
 		{
 			// Only the base name of the created .tmp file is used, as the throwaway project's
 			// folder. Both are deleted once the solution is closed.
-			string tmp = Path.GetTempFileName();
-			string zz = Path.GetFileNameWithoutExtension(tmp);			
-			string dummy1 = $"{Path.GetTempPath()}{zz}";
-			var dte280 = Dte.Solution as Solution2;
+			string tempFile = Path.GetTempFileName();
+			string fileName = Path.GetFileNameWithoutExtension(tempFile);			
+			string fullPath = $"{Path.GetTempPath()}{fileName}";
+			var solution = Dte.Solution as Solution2;
 			// A project must be open for the toolbox to be available; C# is tried before Visual
 			// Basic.
-			string path = GetProjectTemplate(dte280, "WindowsApplication.zip");
-			dte280.AddFromTemplate(path, dummy1, "dummyproj", false);
+			string path = GetProjectTemplate(solution, "WindowsApplication.zip");
+			solution.AddFromTemplate(path, fullPath, "dummyproj", false);
 
 			EnvDTE.ToolBoxTab ctlTab = CreateTab(TabName);
 			ctlTab.Activate();			
 			ctlTab.ToolBoxItems.Add(ControlName, ControlPath, EnvDTE.vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
 			// Closes without saving, then deletes the throwaway project and the temp file.
 			Dte.Solution.Close(false);
-			Directory.Delete(dummy1, true);
-			File.Delete(tmp);
+			Directory.Delete(fullPath, true);
+			File.Delete(tempFile);
 		}
 
-		private string GetProjectTemplate(Solution2 solution, string p)
+		private string GetProjectTemplate(Solution2 solution, string templateName)
 		{
 			try
 			{
