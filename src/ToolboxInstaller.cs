@@ -163,7 +163,7 @@ namespace VSToolBox
 			string win32ApplicationProjectTemplate = GetProjectTemplate(solution);
 			// A Windows project is opened first so that a designer is available; the existing note
 			// above says the add otherwise fails silently.
-			Project project = solution.AddFromTemplate(win32ApplicationProjectTemplate, fullPath, "dummyproj", false);
+			solution.AddFromTemplate(win32ApplicationProjectTemplate, fullPath, "dummyproj", false);
 			ToolBoxTab tab = CreateTab(TabName);
 			tab.Activate();
 
@@ -211,7 +211,7 @@ namespace VSToolBox
 			Solution2 solution = Dte.Solution as Solution2;
 
 			string win32ApplicationProjectTemplate = GetProjectTemplate(solution);
-			Project project = solution.AddFromTemplate(win32ApplicationProjectTemplate, fullPath, "dummyproj", false);
+			solution.AddFromTemplate(win32ApplicationProjectTemplate, fullPath, "dummyproj", false);
 			ToolBoxTab tab = CreateTab(TabName);
 			tab.Activate();
 
