@@ -85,7 +85,7 @@ namespace VSToolBox
       // Exactly five arguments are required, and they are read by position.
       if (args.Length != 5)
       {
-        WriteHello();
+        WriteUsage();
         return false;
       }
 
@@ -112,7 +112,7 @@ namespace VSToolBox
     /// <summary>
     /// Prints how to use the tool if the number of arguments is wrong
     /// </summary>
-    private static void WriteHello()
+    private static void WriteUsage()
     {
       Console.WriteLine();
       Console.WriteLine(
